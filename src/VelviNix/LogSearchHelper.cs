@@ -25,7 +25,7 @@ namespace VelviNix
             int searchStart = forward ? lastIndex : Math.Max(0, logBox.SelectionStart - keyword.Length - 1);
             int searchEnd = forward ? logBox.TextLength : 0;
 
-            RichTextBoxFinds options = RichTextBoxFinds.None;
+            RichTextBoxFinds options = forward ? RichTextBoxFinds.None : RichTextBoxFinds.Reverse;
             int index = forward
                 ? logBox.Find(keyword, searchStart, searchEnd, options)
                 : logBox.Find(keyword, 0, searchStart, options);

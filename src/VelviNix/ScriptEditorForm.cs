@@ -154,8 +154,8 @@ namespace VelviNix
             Controls.Add(txtEditor);
             Controls.Add(cmbFileType);
             Controls.Add(BatName);
-            Controls.Add(label1);
             Controls.Add(panel1);
+            Controls.Add(label1);
             Name = "ScriptEditorForm";
             Text = "Script editor";
             ((System.ComponentModel.ISupportInitialize)bindingSource1).EndInit();

@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+namespace VelviNix
+{
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main()
+        {
+            Directory.CreateDirectory("commands");
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm());
+        }
+    }
+}
