@@ -160,6 +160,7 @@ namespace VelviNix.Tests
             Assert.Equal(".ps1", Get<ComboBox>(editor, "cmbFileType").SelectedItem);
             Assert.Equal("Write-Host hi", Get<TextBox>(editor, "txtEditor").Text);
             Assert.Equal("Editor - hello.ps1", editor.Text);
+            Assert.Equal("success", Click(editor, "btnSave"));
         }
 
         [Fact]
