@@ -9,7 +9,7 @@ namespace VelviNix
         [STAThread]
         private static void Main()
         {
-            Directory.CreateDirectory("commands");
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "commands"));
             Application.EnableVisualStyles();
             Application.Run(new MainForm());
         }

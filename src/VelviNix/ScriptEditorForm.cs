@@ -225,7 +225,7 @@ namespace VelviNix
             if (!fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
                 fileName += extension;
 
-            string path = Path.GetFullPath(Path.Combine("commands", fileName));
+            string path = Path.GetFullPath(Path.Combine(Application.StartupPath, "commands", fileName));
 
             // Спросим перезапись, если файл уже есть
             if (File.Exists(path) && path != currentFilePath)

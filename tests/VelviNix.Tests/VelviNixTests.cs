@@ -8,7 +8,7 @@ using Xunit;
 
 namespace VelviNix.Tests
 {
-    // Drives the real windows as a user does; run under xvfb-run. Paths are relative, as the program's own start.
+    // Drives the real windows as a user does; run under xvfb-run. Paths are relative to the program's folder, where `commands` is.
     public class VelviNixTests : IDisposable
     {
         private const string Log = "alpha beta gamma\nbeta delta beta\nend beta";
@@ -16,6 +16,7 @@ namespace VelviNix.Tests
 
         public VelviNixTests()
         {
+            Directory.SetCurrentDirectory(Application.StartupPath);
             if (Directory.Exists("commands")) Directory.Delete("commands", true);
             Directory.CreateDirectory("commands");
             main.Show();
@@ -202,8 +203,9 @@ namespace VelviNix.Tests
         public void Save_WritesScriptIntoCommands()
         {
             var editor = OpenEditor();
+            Directory.SetCurrentDirectory(Path.GetTempPath()); // started from another folder
             Assert.Equal("success", Save(editor, "hello", ".ps1", "Write-Host hi"));
-            Assert.Equal("Write-Host hi", File.ReadAllText("commands/hello.ps1"));
+            Assert.Equal("Write-Host hi", File.ReadAllText(Path.Combine(Application.StartupPath, "commands/hello.ps1")));
             Assert.Equal("Editor - hello.ps1", editor.Text);
         }
 
